@@ -1,0 +1,7 @@
+namespace deploylib.Https.Interfaces
+{
+    public interface IWebServerContextFactory
+    {
+        IWebServerContext Open();
+    }
+}

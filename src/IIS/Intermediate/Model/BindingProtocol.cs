@@ -1,0 +1,7 @@
+namespace deploylib.IIS.Intermediate.Model
+{
+    public enum BindingProtocol
+    {
+        Http, Https
+    }
+}

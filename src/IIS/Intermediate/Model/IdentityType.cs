@@ -1,0 +1,7 @@
+namespace deploylib.IIS.Intermediate.Model
+{
+    public enum IdentityType
+    {
+        SpecificUser, NetworkService, LocalService, LocalSystem
+    }
+}

@@ -1,0 +1,7 @@
+namespace deploylib.IIS.Intermediate.Model
+{
+    public enum RuntimeVersion
+    {
+        _40
+    }
+}

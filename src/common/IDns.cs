@@ -1,0 +1,7 @@
+namespace deploylib.Common
+{
+    public interface IDns
+    {
+        string Hostname();
+    }
+}

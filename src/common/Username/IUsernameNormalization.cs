@@ -1,0 +1,7 @@
+namespace deploylib.Common.Username
+{
+    public interface IUsernameNormalization
+    {
+        INormalizedUsername Normalize(string usernameDomain);
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace deploylib.Common
+{
+    public static class VersionExtensions
+    {
+        public static string ToSimpleString(this Version version)
+        {
+            return $"{version.Major}.{version.Minor}.{version.Revision}.{version.Build}";
+        }
+        public static string ToMajorMinor(this Version version)
+        {
+            return $"{version.Major}.{version.Minor}";
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace deploylib.Crypto
+{
+    public interface IPasswordGenerator
+    {
+        string Generate(int minimumLength = 20);
+    }
+}

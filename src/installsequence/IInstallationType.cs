@@ -1,0 +1,9 @@
+namespace deploylib.InstallSequence
+{
+    public enum InstallationType
+    {
+        NewInstall,
+        Upgrade,
+        SxSUpgrade
+    }
+}
