@@ -10,7 +10,7 @@ namespace deploylib.Settings
 		private const string DefaultIKey = "YOUR_INSTRUMENTATION_KEY";
 		private const bool DefaultTelemetryEnabled = true;
 		
-		private readonly string _defaultPath = Path.Combine(Directory.GetCurrentDirectory(), "settings.json");
+		private readonly string _defaultPath = Path.Combine(System.IO.Directory.GetCurrentDirectory(), "settings.json");
 
 		public SettingsModel Read() => TryReadSpecific(_defaultPath);
 

@@ -53,7 +53,7 @@ namespace deploylib.IIS.AppCmd
                 using var reader         = new StreamReader(assembly.GetManifestResourceStream(name)!);
                 var       contentRead    = reader.ReadToEnd();
                 var       generator      = _compiler.Compile(contentRead);
-                var       interpolated   = generator.Render(arguments!, strict : true);
+                var       interpolated   = generator.Render(arguments!, stripComments : true);
                 return new AppCmdCommandStream(interpolated);
             }
             catch (Exception e)
