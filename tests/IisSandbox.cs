@@ -3,7 +3,7 @@ using System.IO;
 
 namespace deploylib.Tests
 {
-    /// <summary>A WINDIR of the test's own holding the IIS stand-in's seed applicationHost.config</summary>
+    /// <summary>A WINDIR of the test's own holding the IIS stand-in's seed applicationHost.config and appcmd</summary>
     public sealed class IisSandbox : IDisposable
     {
         private readonly string _previousWindir = Environment.GetEnvironmentVariable("WINDIR");
@@ -17,6 +17,7 @@ namespace deploylib.Tests
         {
             Directory.CreateDirectory(Path.GetDirectoryName(ConfigFile));
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "applicationHost.config"), ConfigFile);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "appcmd.exe"), Path.Combine(Inetsrv, "appcmd.exe"));
             Environment.SetEnvironmentVariable("WINDIR", Path.Combine(Root, "windir"));
         }
 

@@ -27,7 +27,7 @@ namespace deploylib.IIS.AppCmd
         /// <summary>
         /// Finds a path to the appcmd executable
         /// </summary>
-        /// <returns>The double quoted absolute path to the appcmd executable</returns>
+        /// <returns>The absolute path to the appcmd executable</returns>
         private static String? Find()
         {
             try
@@ -37,7 +37,7 @@ namespace deploylib.IIS.AppCmd
 
                 if (File.Exists(sysnative32))
                 {
-                    return sysnative32.DoubleQuoted();
+                    return sysnative32;
                 }
 
                 throw new InvalidOperationException($"Failed to find appcmd. Candidate was [{sysnative32}] which does not exist");
