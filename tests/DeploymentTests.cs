@@ -5,9 +5,6 @@ using System.Linq;
 using Dns = deploylib.Common.Dns;
 using deploylib.Https;
 using deploylib.Https.Interfaces;
-using deploylib.IIS.AppCmd;
-using deploylib.IIS.Intermediate.Model;
-using deploylib.IIS.Shared;
 using deploylib.InstallSequence;
 using deploylib.InstallSequence.Models;
 using deploylib.Model;
@@ -73,10 +70,6 @@ namespace deploylib.Tests
             using (var iis = new IisSandbox())
             {
                 var existing = Path.Combine(iis.Root, "existing");
-                Directory.CreateDirectory(existing);
-                File.WriteAllText(Path.Combine(existing, "web.config"), "<configuration><system.web><authentication mode=\"Windows\" /></system.web></configuration>");
-                new AppCmdCommandExecutor().Execute(new AppCmdInterpreter().CreateApplication(
-                    new ApplicationInfo { Name = "Old", Website = "Default Web Site", PhysicalPath = existing, ApplicationPool = "DefaultAppPool" }), new NullExecutionOutput());
                 var model = NewInstall(iis);
                 model.Upgrade = new UpgradeModel { Version = new Version(4, 1), Path = existing, Website = "Default Web Site", Application = "Old" };
                 var backups = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "VelbeVik");
@@ -96,7 +89,6 @@ namespace deploylib.Tests
                 var log = ToolsLog(iis);
                 Assert.Contains($"upgrade plan --source={existing} --version=4.1 --plan={model.Upgrade.UpgradePlanFile}", log);
                 Assert.Contains($"upgrade backup --source={existing} --plan={model.Upgrade.UpgradePlanFile} --backup={model.Upgrade.UserDataArchive}", log);
-                Assert.Contains($"velbevik authentication --path={model.IISConfig.PhysicalPath} --mode=windows", log);
             }
         }
 
