@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using deploylib.Crypto;
@@ -23,6 +24,54 @@ namespace deploylib.Tests
             var authorityKey = DotNetUtilities.FromX509Certificate(((Certificate)authority).X509).GetPublicKey();
             DotNetUtilities.FromX509Certificate(((Certificate)endEntity).X509).Verify(authorityKey);
             Assert.Equal("velbevik.test", endEntity.IssuedTo);
+        }
+
+        [Fact]
+        public void InstallSelfSignedCreatesTheChainAndBindsItsEndEntity()
+        {
+            using (new IisSandbox())
+            {
+                var installation = new StandardKernel(new HttpsNinjectModule()).Get<IProductCertificateInstallation>();
+                try
+                {
+                    if (Type.GetType("Mono.Runtime") != null)
+                    {
+                        // Mono's stores keep no friendly names, by which the chain's certificates are found after their creation
+                        Assert.Throws<MissingCertificateException>(() => installation.InstallSelfSigned("Default Web Site", "velbevik.test", new ConfigurationOptions()));
+                    }
+                    else
+                    {
+                        var bound = installation.InstallSelfSigned("Default Web Site", "velbevik.test", new ConfigurationOptions());
+                        Assert.Equal(new[] { "*:443:velbevik.test", "*:443:localhost" },
+                            new ServerManager().Sites["Default Web Site"].Bindings.Where(b => b.CertificateHash.SequenceEqual(bound.Hash)).Select(b => b.BindingInformation));
+                    }
+
+                    var authority = Installed(new X509Store(StoreName.Root, StoreLocation.LocalMachine), "CN=VelbeVik self-signed CA for VELBEVIK.TEST", remove: false);
+                    var endEntity = Installed(new X509Store(StoreLocation.LocalMachine), "CN=velbevik.test", remove: false);
+                    Assert.Equal(authority.Subject, endEntity.Issuer);
+                }
+                finally
+                {
+                    Installed(new X509Store(StoreName.Root, StoreLocation.LocalMachine), "CN=VelbeVik self-signed CA for VELBEVIK.TEST", remove: true);
+                    Installed(new X509Store(StoreLocation.LocalMachine), "CN=velbevik.test", remove: true);
+                }
+            }
+        }
+
+        private static X509Certificate2 Installed(X509Store store, string subject, bool remove)
+        {
+            using (store)
+            {
+                store.Open(OpenFlags.ReadWrite);
+                var found = store.Certificates.Cast<X509Certificate2>().Where(c => c.Subject == subject).ToList();
+                if (remove)
+                {
+                    found.ForEach(store.Remove);
+                    return null;
+                }
+
+                return found.Single();
+            }
         }
 
         [Fact]
