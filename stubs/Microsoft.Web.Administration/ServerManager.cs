@@ -17,6 +17,20 @@ namespace Microsoft.Web.Administration
         LocalSystem, LocalService, NetworkService, SpecificUser, ApplicationPoolIdentity
     }
 
+    internal static class XElementExtensions
+    {
+        /// <summary>The child element of that name, added when missing</summary>
+        public static XElement Ensure(this XElement parent, string name)
+        {
+            if (parent.Element(name) == null)
+            {
+                parent.Add(new XElement(name));
+            }
+
+            return parent.Element(name);
+        }
+    }
+
     public class ServerManager : IDisposable
     {
         private readonly string _path = Path.Combine(Environment.GetEnvironmentVariable("WINDIR") ?? string.Empty,
@@ -64,18 +78,7 @@ namespace Microsoft.Web.Administration
 
         public IEnumerable<Application> Applications => _site.Elements("application").Select(e => new Application(e));
 
-        public BindingCollection Bindings
-        {
-            get
-            {
-                if (_site.Element("bindings") == null)
-                {
-                    _site.Add(new XElement("bindings"));
-                }
-
-                return new BindingCollection(_site.Element("bindings"));
-            }
-        }
+        public BindingCollection Bindings => new BindingCollection(_site.Ensure("bindings"));
     }
 
     public class Application
@@ -167,18 +170,7 @@ namespace Microsoft.Web.Administration
 
         internal ApplicationPool(XElement pool) => _pool = pool;
 
-        public ApplicationPoolProcessModel ProcessModel
-        {
-            get
-            {
-                if (_pool.Element("processModel") == null)
-                {
-                    _pool.Add(new XElement("processModel"));
-                }
-
-                return new ApplicationPoolProcessModel(_pool.Element("processModel"));
-            }
-        }
+        public ApplicationPoolProcessModel ProcessModel => new ApplicationPoolProcessModel(_pool.Ensure("processModel"));
     }
 
     public class ApplicationPoolProcessModel
