@@ -41,7 +41,7 @@ namespace deploylib.Https.Builder
         public IConstructedCertificate CreateEndEntity(string hostname, IConstructedCertificate authority)
         {
             var keys = GenerateKeys();
-            var issuer = new X509Name("CN=" + _naming.CreateAuthorityName(hostname));
+            var issuer = new X509Name("CN=" + authority.IssuedTo);
             var generator = CreateGenerator(issuer, new X509Name("CN=" + hostname), keys.Public);
             generator.AddExtension(X509Extensions.BasicConstraints, true, new BasicConstraints(false));
             generator.AddExtension(X509Extensions.KeyUsage, true, new KeyUsage(KeyUsage.DigitalSignature | KeyUsage.KeyEncipherment));
