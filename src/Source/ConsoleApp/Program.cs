@@ -74,8 +74,7 @@ namespace deploylib
 				model.Identity.SetFromUsername(installation.PoolUser);
 				if (!model.IsSxsUpgrade)
 				{
-					(model.IISConfig.Website, model.IISConfig.Application, model.IISConfig.IsWebsiteRoot, model.IISConfig.ApplicationPool, model.IISConfig.PhysicalPath) =
-						(installation.Website, installation.Application, installation.IsWebsiteRoot, installation.ApplicationPool, installation.PhysicalPath);
+					CopyDestination(installation, model.IISConfig);
 				}
 				product.DeploymentModel.CopyInstallModelToDeploymentModel(installation, model);
 			}
@@ -138,7 +137,7 @@ namespace deploylib
 			model.Uninstall.Add(new UninstallModel
 			{
 				Version = installation.Version, Path = installation.PhysicalPath,
-				IIS = new IISModel { Website = installation.Website, Application = installation.Application, IsWebsiteRoot = installation.IsWebsiteRoot, ApplicationPool = installation.ApplicationPool, PhysicalPath = installation.PhysicalPath },
+				IIS = CopyDestination(installation, new IISModel()),
 				DeletePool = Confirm(ui, $"Delete the application pool {installation.ApplicationPool}?"),
 				DeleteApplication = Confirm(ui, $"Delete the application {installation.Path}?"),
 				DeleteWebsite = Confirm(ui, $"Delete the website {installation.Website}?"),
@@ -147,6 +146,13 @@ namespace deploylib
 			var result = Deployment.Uninstall(model, new ConsoleDeploymentListener(ui));
 			ui.WriteLine(result.Success ? "Uninstalled" : "Uninstall failed: see deploylib.log");
 			return result.Success;
+		}
+
+		private static IISModel CopyDestination(InstallationModel installation, IISModel iis)
+		{
+			(iis.Website, iis.Application, iis.IsWebsiteRoot, iis.ApplicationPool, iis.PhysicalPath) =
+				(installation.Website, installation.Application, installation.IsWebsiteRoot, installation.ApplicationPool, installation.PhysicalPath);
+			return iis;
 		}
 
 		private static InstallationModel Choose(IConsoleUserInterface ui, IList<InstallationModel> installations, string none)

@@ -30,12 +30,13 @@ namespace deploylib.Https.Builder
         public IConstructedCertificate CreateCertificateAuthority(string hostname)
         {
             var keys = GenerateKeys();
-            var name = new X509Name("CN=" + _naming.CreateAuthorityName(hostname));
+            var friendlyName = _naming.CreateAuthorityName(hostname);
+            var name = new X509Name("CN=" + friendlyName);
             var generator = CreateGenerator(name, name, keys.Public);
             generator.AddExtension(X509Extensions.BasicConstraints, true, new BasicConstraints(true));
             generator.AddExtension(X509Extensions.KeyUsage, true, new KeyUsage(KeyUsage.KeyCertSign | KeyUsage.CrlSign));
 
-            return Construct(generator, keys.Private, keys.Private, _naming.CreateAuthorityName(hostname));
+            return Construct(generator, keys.Private, keys.Private, friendlyName);
         }
 
         public IConstructedCertificate CreateEndEntity(string hostname, IConstructedCertificate authority)
