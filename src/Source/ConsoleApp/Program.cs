@@ -112,12 +112,42 @@ namespace deploylib
 				model.Identity.Password = ui.ValuePrompt($"Password of {model.Identity.Username}", string.Empty, allowUseDefault: false);
 			}
 
-			var ssl = product.Configuration.Ssl == SslConfiguration.Required
-			          || (product.Configuration.Ssl == SslConfiguration.Optional && Confirm(ui, "Secure the website with a self-signed HTTPS certificate?"));
-			model.Certificate.CertificateType = ssl ? CertificateModel.CertificateTypes.SelfSigned : CertificateModel.CertificateTypes.None;
-			if (ssl)
+			model.Certificate.CertificateType = product.Configuration.Ssl == SslConfiguration.Disabled
+				? CertificateModel.CertificateTypes.None
+				: ChooseCertificate(ui, model.Certificate, product.Configuration.Ssl == SslConfiguration.Optional, kernel);
+			if (model.Certificate.CertificateType != CertificateModel.CertificateTypes.None)
 			{
 				model.Certificate.Hostname = ui.ValuePrompt("Certificate hostname", model.Certificate.Hostname);
+			}
+		}
+
+		private static CertificateModel.CertificateTypes ChooseCertificate(IConsoleUserInterface ui, CertificateModel certificate, bool optional, IKernel kernel)
+		{
+			while (true)
+			{
+				var kinds = optional ? new[] { "none", "self-signed", "existing" } : new[] { "self-signed", "existing" };
+				var kind = ui.ValuePromptWithPredicate($"Secure the website with HTTPS: {string.Join(", ", kinds)}", kinds[0], kinds.Contains, "Answer one of the choices above");
+				if (kind != "existing")
+				{
+					return kind == "none" ? CertificateModel.CertificateTypes.None : CertificateModel.CertificateTypes.SelfSigned;
+				}
+
+				List<ICertificate> certificates;
+				using (var store = kernel.Get<ICertificateStoreFactory>().OpenEndEntityStore())
+				{
+					certificates = store.List();
+				}
+
+				if (certificates.Count == 0)
+				{
+					ui.WriteLine("The certificate store holds no certificate");
+				}
+
+				certificate.ExistingCertificate = Choose(ui, certificates, c => $"{c.IssuedTo}, expires {c.ExpirationDate} ({c.Thumbprint})", "a certificate", "0 for another HTTPS choice");
+				if (certificate.ExistingCertificate != null)
+				{
+					return CertificateModel.CertificateTypes.Existing;
+				}
 			}
 		}
 
@@ -157,19 +187,24 @@ namespace deploylib
 
 		private static InstallationModel Choose(IConsoleUserInterface ui, IList<InstallationModel> installations, string none)
 		{
-			if (installations.Count == 0)
+			return Choose(ui, installations, i => $"{i.Name} at {i} ({i.PhysicalPath})", "an installation", none);
+		}
+
+		private static T Choose<T>(IConsoleUserInterface ui, IList<T> items, Func<T, string> describe, string what, string none) where T : class
+		{
+			if (items.Count == 0)
 			{
 				return null;
 			}
 
-			for (var i = 0; i < installations.Count; i++)
+			for (var i = 0; i < items.Count; i++)
 			{
-				ui.WriteLine($"{i + 1}) {installations[i].Name} at {installations[i]} ({installations[i].PhysicalPath})");
+				ui.WriteLine($"{i + 1}) {describe(items[i])}");
 			}
 
-			var choice = ui.ValuePromptWithPredicate($"Choose an installation, or {none}", "0",
-				c => int.TryParse(c, out var n) && n >= 0 && n <= installations.Count, "Choose one of the numbers above");
-			return choice == "0" ? null : installations[int.Parse(choice) - 1];
+			var choice = ui.ValuePromptWithPredicate($"Choose {what}, or {none}", "0",
+				c => int.TryParse(c, out var n) && n >= 0 && n <= items.Count, "Choose one of the numbers above");
+			return choice == "0" ? null : items[int.Parse(choice) - 1];
 		}
 
 		private static bool Confirm(IConsoleUserInterface ui, string question)
