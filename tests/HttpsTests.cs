@@ -77,26 +77,16 @@ namespace deploylib.Tests
         [Fact]
         public void InstallExistingBindsTheCertificateByHash()
         {
-            var certificate = new CertificateBuilder(new CertificateNaming(), new CryptoStrongPasswordGenerator()).CreateCertificateAuthority("existing.test");
-            using (var iis = new IisSandbox())
-            using (var store = new X509Store(StoreLocation.LocalMachine))
+            using (new IisSandbox())
+            using (var stored = new StoredCertificate())
             {
-                store.Open(OpenFlags.ReadWrite);
-                certificate.Import(store);
-                try
-                {
-                    var installation = new StandardKernel(new HttpsNinjectModule()).Get<IProductCertificateInstallation>();
-                    installation.InstallExisting("Default Web Site", "velbevik.test", certificate.Hash, new ConfigurationOptions());
+                var installation = new StandardKernel(new HttpsNinjectModule()).Get<IProductCertificateInstallation>();
+                installation.InstallExisting("Default Web Site", "velbevik.test", stored.Certificate.Hash, new ConfigurationOptions());
 
-                    var binding = new ServerManager().Sites["Default Web Site"].Bindings.Single(b => b.Protocol == "https");
-                    Assert.Equal("*:443:velbevik.test", binding.BindingInformation);
-                    Assert.Equal(certificate.Hash, binding.CertificateHash);
-                    Assert.Equal(store.Name, binding.CertificateStoreName);
-                }
-                finally
-                {
-                    certificate.Remove(store);
-                }
+                var binding = new ServerManager().Sites["Default Web Site"].Bindings.Single(b => b.Protocol == "https");
+                Assert.Equal("*:443:velbevik.test", binding.BindingInformation);
+                Assert.Equal(stored.Certificate.Hash, binding.CertificateHash);
+                Assert.Equal(stored.Store.Name, binding.CertificateStoreName);
             }
         }
     }

@@ -3,9 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
-using deploylib.Crypto;
-using deploylib.Https;
-using deploylib.Https.Builder;
 using deploylib.IIS.AppCmd;
 using deploylib.IIS.Intermediate.Model;
 using deploylib.IIS.Shared;
@@ -76,26 +73,17 @@ namespace deploylib.Tests
         [Fact]
         public void InstallsWithTheExistingCertificateChosenFromTheStore()
         {
-            var certificate = new CertificateBuilder(new CertificateNaming(), new CryptoStrongPasswordGenerator()).CreateCertificateAuthority("existing.test");
             using (var iis = new IisSandbox())
-            using (var store = new X509Store(StoreLocation.LocalMachine))
+            using (var stored = new StoredCertificate())
             {
-                store.Open(OpenFlags.ReadWrite);
-                certificate.Import(store);
-                try
-                {
-                    var number = store.Certificates.Cast<X509Certificate2>().ToList().FindIndex(c => c.Thumbprint == certificate.Thumbprint) + 1;
+                var certificate = stored.Certificate;
+                var number = stored.Store.Certificates.Cast<X509Certificate2>().ToList().FindIndex(c => c.Thumbprint == certificate.Thumbprint) + 1;
 
-                    var (exitCode, output) = Run(iis, $"\n\n\n\n\nexisting\n{number}\n\n");
+                var (exitCode, output) = Run(iis, $"\n\n\n\n\nexisting\n{number}\n\n");
 
-                    Assert.Equal(0, exitCode);
-                    Assert.Contains($"{number}) {certificate.IssuedTo}, expires {certificate.ExpirationDate} ({certificate.Thumbprint})", output);
-                    Assert.Contains(File.ReadAllLines(iis.ToolsLog), t => t.StartsWith("iis https --website=Default Web Site") && t.Contains($"--existingcertificate={certificate.GetHashString}"));
-                }
-                finally
-                {
-                    certificate.Remove(store);
-                }
+                Assert.Equal(0, exitCode);
+                Assert.Contains($"{number}) {certificate.IssuedTo}, expires {certificate.ExpirationDate} ({certificate.Thumbprint})", output);
+                Assert.Contains(File.ReadAllLines(iis.ToolsLog), t => t.StartsWith("iis https --website=Default Web Site") && t.Contains($"--existingcertificate={certificate.GetHashString}"));
             }
         }
 
