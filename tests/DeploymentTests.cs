@@ -65,6 +65,21 @@ namespace deploylib.Tests
         }
 
         [Fact]
+        public void NewInstallBindsTheExistingCertificateByItsHash()
+        {
+            using (var iis = new IisSandbox())
+            using (var stored = new StoredCertificate())
+            {
+                var model = NewInstall(iis);
+                model.Certificate.CertificateType = CertificateModel.CertificateTypes.Existing;
+                model.Certificate.ExistingCertificate = stored.Certificate;
+
+                Assert.True(Deployment.Deploy(model, _listener, _product).Success, string.Join("\n", _listener.Errors));
+                Assert.Contains($"iis https --website=Default Web Site --hostname=velbevik.test --existingcertificate={stored.Certificate.GetHashString}", ToolsLog(iis));
+            }
+        }
+
+        [Fact]
         public void UpgradeRunsTheUpgradeStepsWithBackupAndPlan()
         {
             using (var iis = new IisSandbox())

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography.X509Certificates;
 using deploylib.IIS.AppCmd;
 using deploylib.IIS.Intermediate.Model;
 using deploylib.IIS.Shared;
@@ -58,6 +57,7 @@ namespace deploylib.Tests
 
                 Assert.Equal(0, exitCode);
                 Assert.Equal(2, output.Split(new[] { @"Password of CORP\svc" }, StringSplitOptions.None).Length - 1);
+                Assert.Contains("Secure the website with HTTPS: none, self-signed\t", output);
                 Assert.Contains("is installed: http://localhost/VelbeVik/", output);
                 var tools = File.ReadAllLines(iis.ToolsLog);
                 Assert.Equal(@"iis pool --name=VelbeVik --identity=SpecificUser --username=CORP\svc --passwordbase64=czNjcmV0", tools[0]);
@@ -67,23 +67,6 @@ namespace deploylib.Tests
                 Assert.Contains("--passwordbase64=\"******\"", log);
                 Assert.DoesNotContain("s3cret", log);
                 Assert.DoesNotContain("czNjcmV0", log);
-            }
-        }
-
-        [Fact]
-        public void InstallsWithTheExistingCertificateChosenFromTheStore()
-        {
-            using (var iis = new IisSandbox())
-            using (var stored = new StoredCertificate())
-            {
-                var certificate = stored.Certificate;
-                var number = stored.Store.Certificates.Cast<X509Certificate2>().ToList().FindIndex(c => c.Thumbprint == certificate.Thumbprint) + 1;
-
-                var (exitCode, output) = Run(iis, $"\n\n\n\n\nexisting\n{number}\n\n");
-
-                Assert.Equal(0, exitCode);
-                Assert.Contains($"{number}) {certificate.IssuedTo}, expires {certificate.ExpirationDate} ({certificate.Thumbprint})", output);
-                Assert.Contains(File.ReadAllLines(iis.ToolsLog), t => t.StartsWith("iis https --website=Default Web Site") && t.Contains($"--existingcertificate={certificate.GetHashString}"));
             }
         }
 

@@ -114,18 +114,18 @@ namespace deploylib
 
 			model.Certificate.CertificateType = product.Configuration.Ssl == SslConfiguration.Disabled
 				? CertificateModel.CertificateTypes.None
-				: ChooseCertificate(ui, model.Certificate, product.Configuration.Ssl == SslConfiguration.Optional, kernel);
+				: ChooseCertificate(ui, model.Certificate, product.Configuration.Ssl == SslConfiguration.Optional, product.Configuration.UseExistingCertificates, kernel);
 			if (model.Certificate.CertificateType != CertificateModel.CertificateTypes.None)
 			{
 				model.Certificate.Hostname = ui.ValuePrompt("Certificate hostname", model.Certificate.Hostname);
 			}
 		}
 
-		private static CertificateModel.CertificateTypes ChooseCertificate(IConsoleUserInterface ui, CertificateModel certificate, bool optional, IKernel kernel)
+		private static CertificateModel.CertificateTypes ChooseCertificate(IConsoleUserInterface ui, CertificateModel certificate, bool optional, bool useExisting, IKernel kernel)
 		{
 			while (true)
 			{
-				var kinds = optional ? new[] { "none", "self-signed", "existing" } : new[] { "self-signed", "existing" };
+				var kinds = new[] { optional ? "none" : null, "self-signed", useExisting ? "existing" : null }.Where(k => k != null).ToArray();
 				var kind = ui.ValuePromptWithPredicate($"Secure the website with HTTPS: {string.Join(", ", kinds)}", kinds[0], kinds.Contains, "Answer one of the choices above");
 				if (kind != "existing")
 				{
