@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using deploylib.CommandLine;
 using deploylib.Common;
 using deploylib.Common.Username;
 using deploylib.Https;
@@ -172,6 +173,9 @@ namespace deploylib.Tests
             string failed = null;
             Assert.Equal(string.Empty, StdoutCapture.Capture("sh", "-c \"echo oops; exit 3\"", handleFailedStdout: s => failed = s));
             Assert.Equal("oops", failed.Trim());
+
+            var hung = new HiddenProcess { Command = "sleep", Arguments = "10", MaxExecutionTimeMinutes = 0.01 };
+            Assert.Equal("Execution timed out", Assert.Throws<InvalidOperationException>(hung.ExecuteAndWait).InnerException.Message);
         }
     }
 }

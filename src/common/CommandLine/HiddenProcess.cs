@@ -32,8 +32,7 @@ namespace deploylib.CommandLine
                 
                 using (var process = Process.Start(info)) {
                     var errorReader = process.StandardError.ReadToEndAsync();
-                    StandardOutput = process.StandardOutput.ReadToEnd();
-                    StandardError = errorReader.Result;
+                    var outputReader = process.StandardOutput.ReadToEndAsync();
                     if (!process.WaitForExit((int)TimeSpan.FromMinutes(MaxExecutionTimeMinutes).TotalMilliseconds)) {
                         try {
                             process.Kill();
@@ -43,6 +42,8 @@ namespace deploylib.CommandLine
                             }
                         throw new InvalidOperationException("Execution timed out");
                         }
+                    StandardOutput = outputReader.Result;
+                    StandardError = errorReader.Result;
                             
                     RawExitCode = process.ExitCode;
                             
