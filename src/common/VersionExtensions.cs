@@ -6,7 +6,7 @@ namespace deploylib.Common
     {
         public static string ToSimpleString(this Version version)
         {
-            return $"{version.Major}.{version.Minor}.{version.Revision}.{version.Build}";
+            return $"{version.Major}.{version.Minor}.{version.Build}.{version.Revision}";
         }
         public static string ToMajorMinor(this Version version)
         {
