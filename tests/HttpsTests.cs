@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
+using deploylib.CommandLine;
 using deploylib.Crypto;
 using deploylib.Https;
 using deploylib.Https.Builder;
@@ -56,6 +57,23 @@ namespace deploylib.Tests
                     Installed(new X509Store(StoreLocation.LocalMachine), "CN=velbevik.test", remove: true);
                 }
             }
+        }
+
+        private class OrphanedAuthority : IProductCertificates
+        {
+            public bool HasAuthority(string hostname) => true;
+            public bool HasEndEntity(string hostname) => false;
+            public ICertificate GetEndEntity(string hostname) => null;
+            public ICertificate GetAuthority(string hostname) => null;
+        }
+
+        [Fact]
+        public void OrphanedCertificateIsLeftAloneWhenDeletionIsNotPermitted()
+        {
+            var trace = new StringWriterConsole();
+            // no builder and no stores: the chain may create and import nothing beside the orphan
+            new SelfSigningChain(trace, new OrphanedAuthority(), null, null, null).Create("velbevik.test");
+            Assert.Contains("An orphaned certificate exists for velbevik.test but deletion has not been permitted", trace.Result.ToString());
         }
 
         private static X509Certificate2 Installed(X509Store store, string subject, bool remove)

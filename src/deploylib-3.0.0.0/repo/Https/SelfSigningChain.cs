@@ -43,6 +43,7 @@ namespace deploylib.Https
                 else
                 {
                     _trace.WriteLine("An orphaned certificate exists for " + hostname + " but deletion has not been permitted");
+                    return;
                 }
             }
 
