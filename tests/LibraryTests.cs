@@ -129,6 +129,10 @@ namespace deploylib.Tests
                 File.Delete(Path.Combine(root, "App_Data", "keep", ".secret"));
                 Assert.True(Common.Directory.Delete(root, output));
                 Assert.False(System.IO.Directory.Exists(root));
+
+                var file = Path.Combine(folder.Path, "not-a-folder.txt");
+                File.WriteAllText(file, "f");
+                Assert.False(Common.Directory.Delete(file, output, retries: 1, retryDistance: 0));
             }
         }
 

@@ -52,12 +52,15 @@ namespace deploylib.Common
                 return true;
             }
             catch (Exception e) {
-                Exception exception = null;
+                Exception exception = e;
                 for (int i = 1; i <= retries;i++) {
                     exception = null;
                     try {
                         output.WriteLine( $"Deleting {directory}...  (retry {i} of {retries})" );
-                        System.IO.Directory.Delete( directory, true );
+                        if ( Delete( directory, output, 0, retryDistance ) ) {
+                            break;
+                        }
+                        throw new IOException( $"'{directory}' could not be deleted" );
                     }
                     catch(Exception delEx) {
                         exception = delEx;
@@ -66,8 +69,8 @@ namespace deploylib.Common
                         }
                     }
                 }
-                if (exception != null && onRetriesExceeded != null) {
-                    onRetriesExceeded( directory, retries, e, exception );
+                if (exception != null) {
+                    onRetriesExceeded?.Invoke( directory, retries, e, exception );
                     return false;
                 }
                 else {
