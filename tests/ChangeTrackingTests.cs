@@ -1,4 +1,7 @@
+using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using deploylib.Filesystem;
 using deploylib.Filesystem.Changes;
 using Xunit;
 
@@ -31,6 +34,20 @@ namespace deploylib.Tests
                     (@"App_Data\cache\a.bin", false),
                     ("web.old", false)
                 }, deletions);
+            }
+        }
+
+        [Fact]
+        public void MovingOntoAnArchivedFileReplacesIt()
+        {
+            using (var archive = new ZipFilesystem(new MemoryStream(), ZipArchiveMode.Update))
+            {
+                archive.WriteAllFileText("web.config", "old");
+                archive.WriteAllFileText("web.new", "new");
+                archive.MoveFile("web.new", "web.config");
+
+                Assert.Equal("new", archive.ReadAllFileText("web.config"));
+                Assert.Single(archive.GlobFiles("**/*"));
             }
         }
     }

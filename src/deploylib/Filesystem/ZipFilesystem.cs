@@ -85,6 +85,10 @@ namespace deploylib.Filesystem
                 throw new ArgumentException( "File " + source + " does not exist in archive" );
             }
 
+            if ( _archive.Mode != ZipArchiveMode.Create && ContainsFile( destination ) ) {
+                DeleteFile( destination );
+            }
+
             var outEntry = _archive.CreateEntry( destination.NormalizeToForwardSlashes() );
             using (var writer = outEntry.Open()) {
                 using (var reader = entry.Open()) {
@@ -187,7 +191,7 @@ namespace deploylib.Filesystem
             // according to https://stackoverflow.com/questions/27450973/in-which-cases-c-sharp-ziparchiveentry-has-invalid-lastwritetime
             // a default value will be set to 1/1/1980 if no write time was saved, so we detect this and return 
             // DateTime.MinValue instead
-            if ( entry.LastWriteTime.UtcDateTime.Year == 1980 ) {
+            if ( entry.LastWriteTime.Year == 1980 ) {
                 return DateTime.MinValue;
             }
             return entry.LastWriteTime.UtcDateTime;
