@@ -93,6 +93,27 @@ namespace deploylib.Tests
         }
 
         [Fact]
+        public void RemovingACertificatesBindingKeepsTheHostsOtherBindings()
+        {
+            using (new IisSandbox())
+            {
+                var builder = new CertificateBuilder(new CertificateNaming(), new CryptoStrongPasswordGenerator());
+                var removed = builder.CreateCertificateAuthority("removed.test");
+                var manager = new ServerManager();
+                var bindings = manager.Sites["Default Web Site"].Bindings;
+                bindings.Add("*:443:velbevik.test", removed.Hash, "MY");
+                bindings.Add("*:8443:velbevik.test", builder.CreateCertificateAuthority("kept.test").Hash, "MY");
+                bindings.Add("*", "net.pipe");
+                manager.CommitChanges();
+
+                var server = new StandardKernel(new HttpsNinjectModule()).Get<IWebServer>();
+                server.RemoveBinding("Default Web Site", "velbevik.test", removed);
+
+                Assert.Equal(new[] { 8443 }, server.GetSecureBindings("Default Web Site").Select(b => b.Port));
+            }
+        }
+
+        [Fact]
         public void InstallExistingBindsTheCertificateByHash()
         {
             using (new IisSandbox())

@@ -238,14 +238,16 @@ namespace Microsoft.Web.Administration
 
         public string BindingInformation => (string)Element.Attribute("bindingInformation");
 
-        public string Host => BindingInformation.Split(':')[2];
+        /// <summary>The host of an ip:port:host binding; empty for others, such as net.pipe's</summary>
+        public string Host => BindingInformation.Split(':').ElementAtOrDefault(2) ?? string.Empty;
 
+        /// <summary>The address and port of an ip:port:host binding; null for others</summary>
         public IPEndPoint EndPoint
         {
             get
             {
                 var parts = BindingInformation.Split(':');
-                return new IPEndPoint(parts[0] == "*" ? IPAddress.Any : IPAddress.Parse(parts[0]), int.Parse(parts[1]));
+                return parts.Length != 3 ? null : new IPEndPoint(parts[0] == "*" ? IPAddress.Any : IPAddress.Parse(parts[0]), int.Parse(parts[1]));
             }
         }
 

@@ -38,7 +38,8 @@ namespace deploylib.Https.IIS
         public void RemoveBinding(string hostname, ICertificate certificate)
         {
             foreach (var binding in _site.Bindings.Where(b => b.Protocol.Equals("https", StringComparison.InvariantCultureIgnoreCase)
-                                                              && b.Host.Equals(hostname, StringComparison.InvariantCultureIgnoreCase)).ToList())
+                                                              && b.Host.Equals(hostname, StringComparison.InvariantCultureIgnoreCase)
+                                                              && (certificate is UnselectedCertificate || b.CertificateHash.SequenceEqual(certificate.Hash))).ToList())
             {
                 _console.WriteLine("Removing binding " + binding.BindingInformation + " (" + certificate.Thumbprint + ")");
                 _site.Bindings.Remove(binding);
@@ -53,7 +54,7 @@ namespace deploylib.Https.IIS
                 Host = binding.Host;
                 CertificateStoreName = binding.CertificateStoreName;
                 CertificateHash = binding.CertificateHash;
-                Port = binding.EndPoint.Port;
+                Port = binding.EndPoint?.Port ?? 0;
             }
 
             public string Protocol { get; }
