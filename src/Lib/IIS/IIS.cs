@@ -24,7 +24,7 @@ namespace deploylib.IIS
                 var app = serverManager
                     .Sites
                     .SelectMany(site => site.Applications)
-                    .SingleOrDefault(
+                    .FirstOrDefault(
                         application =>
                             application.VirtualDirectories.Any(
                                 virtualDirectory => virtualDirectory.PhysicalPath.Equals(physicalInstallPath, StringComparison.InvariantCultureIgnoreCase)));

@@ -21,6 +21,7 @@ namespace deploylib.Common.Username
                     }
                     return Domain + @"\" + Username;
                 case DomainUsernameFormat.UserPrincipalName:
+                    if (Domain.IsNullOrEmpty()) return Username;
                     return Username + '@' + Domain;
                 case DomainUsernameFormat.FilesystemSafe:
                     if (Domain.IsNullOrEmpty())

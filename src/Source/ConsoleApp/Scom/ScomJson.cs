@@ -34,7 +34,7 @@ namespace deploylib.Scom
 		{
 			if (_filesystem.ContainsFile(ScomJsonPath))
 			{
-				var json = JsonConvert.DeserializeObject<JObject>(_filesystem.ReadAllFileText(ScomJsonPath));
+				var json = JsonConvert.DeserializeObject<JObject>(_filesystem.ReadAllFileText(ScomJsonPath)) ?? new JObject();
 				json["server-address"] = server;
 				_filesystem.WriteAllFileText(ScomJsonPath, JsonConvert.SerializeObject(json, Formatting.Indented));
 			}

@@ -23,7 +23,7 @@ namespace deploylib.Settings
 		{
 			if (File.Exists(filename))
 			{
-				SettingsModel data = JsonConvert.DeserializeObject<SettingsModel>(File.ReadAllText(filename));
+				SettingsModel data = JsonConvert.DeserializeObject<SettingsModel>(File.ReadAllText(filename)) ?? new SettingsModel { IsTelemetryEnabled = DefaultTelemetryEnabled };
 				if (string.IsNullOrEmpty(data.InstrumentationKey))
 					data.InstrumentationKey = DefaultIKey;
 				return data;

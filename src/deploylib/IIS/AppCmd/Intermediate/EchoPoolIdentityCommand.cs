@@ -70,6 +70,7 @@ namespace deploylib.IIS.AppCmd.Intermediate
 
             try
             {
+                _stdout.GetStringBuilder().Clear();
                 var all = new TextWriterExecutionOutput(TextWriter.Null, _stdout);
 
                 var iter = _fetch.Commands.GetEnumerator();
