@@ -10,23 +10,23 @@ namespace deploylib.InstallSequence
 		{
 			var steps = new List<DeploymentStep>();
 
-			steps.Add(Step0());
-			steps.Add(Step1());
-			steps.Add(Step1b());
-			steps.Add(Step2());
-			steps.Add(Step2b());
-			steps.Add(Step2c());
-			steps.Add(Step3());
-			steps.Add(Step3b());
-			steps.Add(Step4(productPostDeployScript, productName));
+			steps.Add(PoolStep());
+			steps.Add(PlanUpgradeStep());
+			steps.Add(StartUpgradeStep());
+			steps.Add(CopyFilesStep());
+			steps.Add(UpgradeFilesStep());
+			steps.Add(FilePermissionsStep());
+			steps.Add(WebsiteStep());
+			steps.Add(ClrConfigPoolStep());
+			steps.Add(ProductPostDeployStep(productPostDeployScript, productName));
 			steps.Add(PostDeployStep(productName));
 			
-			if (AppendStep(Step4C(certificateType)))
+			if (AppendStep(HttpsStep(certificateType)))
 			{
-				steps.Add(Step4C(certificateType));
+				steps.Add(HttpsStep(certificateType));
 			}
 			
-			steps.Add(Step5());
+			steps.Add(CleanupStep());
 			
 			return steps.ToArray();
 		}
@@ -36,7 +36,7 @@ namespace deploylib.InstallSequence
 			return step != null;
 		}
 
-		static DeploymentStep Step0()
+		static DeploymentStep PoolStep()
 		{
 			return new DeploymentStep
 			{
@@ -47,7 +47,7 @@ namespace deploylib.InstallSequence
 			};
 		}
 
-		static DeploymentStep Step1()
+		static DeploymentStep PlanUpgradeStep()
 		{
 			return new DeploymentStep
 			{
@@ -58,7 +58,7 @@ namespace deploylib.InstallSequence
 			};
 		}
 
-		static DeploymentStep Step1b()
+		static DeploymentStep StartUpgradeStep()
 		{
 			return new DeploymentStep
 			{
@@ -69,7 +69,7 @@ namespace deploylib.InstallSequence
 			};
 		}
 		
-		static DeploymentStep Step2()
+		static DeploymentStep CopyFilesStep()
 		{
 			return new DeploymentStep
 			{
@@ -80,7 +80,7 @@ namespace deploylib.InstallSequence
 			};
 		}
 
-		static DeploymentStep Step2b()
+		static DeploymentStep UpgradeFilesStep()
 		{
 			return new DeploymentStep
 			{
@@ -91,7 +91,7 @@ namespace deploylib.InstallSequence
 			};
 		}
 		
-		static DeploymentStep Step2c()
+		static DeploymentStep FilePermissionsStep()
 		{
 			return new DeploymentStep
 			{
@@ -102,7 +102,7 @@ namespace deploylib.InstallSequence
 			};
 		}
 
-		static DeploymentStep Step3()
+		static DeploymentStep WebsiteStep()
 		{
 			return new DeploymentStep
 			{
@@ -113,7 +113,7 @@ namespace deploylib.InstallSequence
 			};
 		}
 
-		static DeploymentStep Step3b()
+		static DeploymentStep ClrConfigPoolStep()
 		{
 			return new DeploymentStep
 			{
@@ -124,7 +124,7 @@ namespace deploylib.InstallSequence
 			};
 		}
 
-		static DeploymentStep Step4(string productPostDeployScript, string productName)
+		static DeploymentStep ProductPostDeployStep(string productPostDeployScript, string productName)
 		{
 			return new DeploymentStep
 			{
@@ -146,7 +146,7 @@ namespace deploylib.InstallSequence
 			};
 		}
 
-		static DeploymentStep Step4C(CertificateModel.CertificateTypes certificateType)
+		static DeploymentStep HttpsStep(CertificateModel.CertificateTypes certificateType)
 		{
 			switch (certificateType)
 			{
@@ -171,7 +171,7 @@ namespace deploylib.InstallSequence
 			}
 		}
 
-		static DeploymentStep Step5()
+		static DeploymentStep CleanupStep()
 		{
 			return new DeploymentStep
 			{
