@@ -124,8 +124,8 @@ namespace deploylib.IIS.AppCmd
             {
                 var create = Interpret("deploylib.IIS.AppCmd.Templates.Website.Create.mustache", new
                 {
-                    Website      = website,
-                    LinuxSupport = website.PhysicalPath.RemoveTrailing(PathTerminators)
+                    Website             = website,
+                    TrimmedPhysicalPath = website.PhysicalPath.RemoveTrailing(PathTerminators)
                 });
                 var mod = UpdateWebsite(website, true, false, true);
                 return create.Append(mod);
@@ -154,7 +154,7 @@ namespace deploylib.IIS.AppCmd
                     Website               = website,
                     UpdateApplicationPool = updateApplicationPool,
                     UpdateBindings        = updateBindings,
-                    LinuxSupport          = website.PhysicalPath.RemoveTrailing(PathTerminators),
+                    TrimmedPhysicalPath   = website.PhysicalPath.RemoveTrailing(PathTerminators),
                     UpdatePhysicalPath    = updatePhysicalPath,
                 });
             }
@@ -177,8 +177,8 @@ namespace deploylib.IIS.AppCmd
                 var create = Interpret("deploylib.IIS.AppCmd.Templates.Application.Create.mustache",
                     new
                     {
-                        Application  = application,
-                        LinuxSupport = application.PhysicalPath.RemoveTrailing(PathTerminators),
+                        Application         = application,
+                        TrimmedPhysicalPath = application.PhysicalPath.RemoveTrailing(PathTerminators),
                     });
                 var mod = UpdateApplication(application);
                 return create.Append(mod);
@@ -202,8 +202,8 @@ namespace deploylib.IIS.AppCmd
                 return Interpret("deploylib.IIS.AppCmd.Templates.Application.Update.mustache",
                     new
                     {
-                        Application  = application,
-                        LinuxSupport = application.PhysicalPath.RemoveTrailing(PathTerminators),
+                        Application         = application,
+                        TrimmedPhysicalPath = application.PhysicalPath.RemoveTrailing(PathTerminators),
                     });
             }
             catch (Exception e)
