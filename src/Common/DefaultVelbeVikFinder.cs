@@ -23,11 +23,11 @@ namespace deploylib.Common {
             var list = new List<VelbeVikInstallation>();
             foreach (var path in paths.Distinct()) {
                 try {
-                    string str;
-                    if (TryGetProductVersionString(path, debugOutput, out str)) {
+                    string versionString;
+                    if (TryGetProductVersionString(path, debugOutput, out versionString)) {
                         list.Add(new VelbeVikInstallation() {
                             PhysicalPath = path,
-                            Version = Version.Parse(str)
+                            Version = Version.Parse(versionString)
                         });
                     }
                 }

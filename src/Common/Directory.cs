@@ -31,13 +31,13 @@ namespace deploylib.Common
                 }
 
                 foreach (var file in System.IO.Directory.EnumerateFiles( directory )) {
-                    var info2 = new FileInfo( file );
-                    if ( !info2.Attributes.HasAnyFlag( IgnoredAttributes ) && !info2.Name.StartsWith( "." ) ) {
-                        output.WriteLine( $"Deleting {info2}..." );
-                        info2.Delete();
+                    var fileInfo = new FileInfo( file );
+                    if ( !fileInfo.Attributes.HasAnyFlag( IgnoredAttributes ) && !fileInfo.Name.StartsWith( "." ) ) {
+                        output.WriteLine( $"Deleting {fileInfo}..." );
+                        fileInfo.Delete();
                     }
                     else {
-                        output.WriteLine( $"Skipping '{info2}' as it's marked as hidden, read-only or system" );
+                        output.WriteLine( $"Skipping '{fileInfo}' as it's marked as hidden, read-only or system" );
                         childSkipped = true;
                     }
                 }

@@ -89,15 +89,15 @@ namespace deploylib.Https
                 _chain.Create(hostname, options.AllowCertificateDeletion);
             }
 
-            var endEnt = _productCerts.GetEndEntity(hostname);
+            var endEntity = _productCerts.GetEndEntity(hostname);
 
-            if (endEnt == null)
+            if (endEntity == null)
             {
                 throw new MissingCertificateException($"Expecting to use existing end entity certificate for '{hostname}' but it was not found");
             }
             
-            _bindings.Add(website, hostname, endEnt, aliasLocalhost: true);
-            return endEnt;
+            _bindings.Add(website, hostname, endEntity, aliasLocalhost: true);
+            return endEntity;
         }
         
         protected void DestroyExistingBindings(string website, ConfigurationOptions options)
@@ -111,8 +111,8 @@ namespace deploylib.Https
 
         protected ICertificate FindExistingCertificate(byte[] hash)
         {
-            var finder = _factory.OpenEndEntityStore();
-            var existing = finder.Get(hash);
+            var store = _factory.OpenEndEntityStore();
+            var existing = store.Get(hash);
 
             if (existing == null)
             {

@@ -25,10 +25,10 @@ namespace deploylib.Https
 
         public ICertificate GetEndEntity(string hostname)
         {
-            using (var entitystore = _stores.OpenEndEntityStore())
+            using (var store = _stores.OpenEndEntityStore())
             {
                 var name = _naming.CreateEndEntityName(hostname);
-                return entitystore.Get(name);
+                return store.Get(name);
             }
         }
 

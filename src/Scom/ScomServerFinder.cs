@@ -25,9 +25,9 @@ namespace deploylib.Scom
 						{
 							if (mgKey != null)
 							{
-								var tryScomHostname = mgKey.GetValue("NetworkName", null) as string;
-								if (tryScomHostname != null) 
-									return tryScomHostname;
+								var scomHostname = mgKey.GetValue("NetworkName", null) as string;
+								if (scomHostname != null) 
+									return scomHostname;
 							}
 						}
 					}

@@ -11,16 +11,16 @@ namespace deploylib.Common.Username
 
         private static string GetComputerDomain()
         {
-            string dm = string.Empty;
+            string domain = string.Empty;
             try
             {
-                dm = Domain.GetComputerDomain().Name;
-                var dot = dm.IndexOf('.');
+                domain = Domain.GetComputerDomain().Name;
+                var dot = domain.IndexOf('.');
 
                 // Only return the first component
                 if (dot != -1)
                 {
-                    dm = dm.Substring(0, dot);
+                    domain = domain.Substring(0, dot);
                 }
             }
             catch
@@ -28,7 +28,7 @@ namespace deploylib.Common.Username
                 // Not all systems belong to domains, so don't crash
             }
 
-            return dm;
+            return domain;
         }
 
 

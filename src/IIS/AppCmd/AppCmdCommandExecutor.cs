@@ -33,14 +33,14 @@ namespace deploylib.IIS.AppCmd
             try
             {
                 var windir      = Environment.GetEnvironmentVariable("WINDIR");
-                var sysnative32 = Path.Combine(windir!, "system32/inetsrv/appcmd.exe");
+                var candidate = Path.Combine(windir!, "system32/inetsrv/appcmd.exe");
 
-                if (File.Exists(sysnative32))
+                if (File.Exists(candidate))
                 {
-                    return sysnative32;
+                    return candidate;
                 }
 
-                throw new InvalidOperationException($"Failed to find appcmd. Candidate was [{sysnative32}] which does not exist");
+                throw new InvalidOperationException($"Failed to find appcmd. Candidate was [{candidate}] which does not exist");
             }
             catch (Exception e)
             {

@@ -21,10 +21,10 @@ namespace deploylib.IIS.AppCmd.Intermediate
             {
                 using (var manager = new ServerManager())
                 {
-                    var poolCs               = manager.ApplicationPools[_pool.Name];
-                    poolCs.ProcessModel.IdentityType = ProcessModelIdentityType.SpecificUser;
-                    poolCs.ProcessModel.UserName     = _pool.Identity.Username;
-                    poolCs.ProcessModel.Password     = _pool.Identity.Password;
+                    var applicationPool                       = manager.ApplicationPools[_pool.Name];
+                    applicationPool.ProcessModel.IdentityType = ProcessModelIdentityType.SpecificUser;
+                    applicationPool.ProcessModel.UserName     = _pool.Identity.Username;
+                    applicationPool.ProcessModel.Password     = _pool.Identity.Password;
 
                     if (!dryRun)
                     {
