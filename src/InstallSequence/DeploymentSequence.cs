@@ -100,34 +100,31 @@ namespace deploylib.InstallSequence
                             if (!process.Success)
                             {
                                 _listener.Error(step, "Command [" + statement + "] provided a non-successful exit code");
-                                var result = new DeploymentResult
+                                return new DeploymentResult
                                 {
                                     LastStep = step,
                                     Success = false,
                                     Performed = performed
                                 };
-                                return result;
                             }
                         }
                         catch(Exception e)
                         {
                             _listener.Error(step, e.ToString());
-                            var result = new DeploymentResult
+                            return new DeploymentResult
                             {
                                 LastStep = step,
                                 Success = false,
                                 Performed = performed
                             };
-                            return result;
                         }
                     }
                 }
-                var res = new DeploymentResult
+                return new DeploymentResult
                 {
                     Success = true,
                     Performed = performed
                 };
-                return res;
             }
             catch (Exception exception)
             {

@@ -142,7 +142,7 @@ namespace deploylib.InstallSequence.Models
 
         public object Clone()
         {
-            return (IISModel)this.MemberwiseClone();
+            return this.MemberwiseClone();
         }
     }
 
@@ -187,7 +187,7 @@ namespace deploylib.InstallSequence.Models
 
         public object Clone()
         {
-            return (TelemetryModel)MemberwiseClone();
+            return MemberwiseClone();
         }
     }
 }

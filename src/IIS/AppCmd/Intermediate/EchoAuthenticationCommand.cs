@@ -64,12 +64,12 @@ namespace deploylib.IIS.AppCmd.Intermediate
             try
             {
                 _stdout.GetStringBuilder().Clear();
-                var all = new TextWriterExecutionOutput(TextWriter.Null, _stdout);
+                var capture = new TextWriterExecutionOutput(TextWriter.Null, _stdout);
 
                 var iter = _fetch.Commands.GetEnumerator();
                 while (iter.MoveNext())
                 {
-                    if (!iter.Current!.Execute(appCmdPath, all)) return false;
+                    if (!iter.Current!.Execute(appCmdPath, capture)) return false;
                 }
 
                 output.WriteResultText(ParseAuthenticationMode(_stdout.ToString()));
@@ -91,9 +91,8 @@ namespace deploylib.IIS.AppCmd.Intermediate
             try
             {
                 var serializer = new XmlSerializer(typeof(SystemWeb));
-                var systemWeb = serializer.Deserialize(new StringReader(stdout));
-                var scast = (SystemWeb)systemWeb;
-                return scast.Authentication.Mode.IsNullOrEmpty() ? "anon" : scast.Authentication.Mode.ToLowerInvariant();
+                var systemWeb = (SystemWeb)serializer.Deserialize(new StringReader(stdout));
+                return systemWeb.Authentication.Mode.IsNullOrEmpty() ? "anon" : systemWeb.Authentication.Mode.ToLowerInvariant();
             }
             catch (Exception e)
             {

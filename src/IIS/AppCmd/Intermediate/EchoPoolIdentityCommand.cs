@@ -71,13 +71,13 @@ namespace deploylib.IIS.AppCmd.Intermediate
             try
             {
                 _stdout.GetStringBuilder().Clear();
-                var all = new TextWriterExecutionOutput(TextWriter.Null, _stdout);
+                var capture = new TextWriterExecutionOutput(TextWriter.Null, _stdout);
 
                 var iter = _fetch.Commands.GetEnumerator();
 
                 while (iter.MoveNext())
                 {
-                    if (!iter.Current!.Execute(appCmdPath, all))
+                    if (!iter.Current!.Execute(appCmdPath, capture))
                     {
                         return false;
                     }
@@ -102,8 +102,7 @@ namespace deploylib.IIS.AppCmd.Intermediate
             try
             {
                 var serializer    = new XmlSerializer(typeof(Add));
-                var addObj = serializer.Deserialize(new StringReader(stdout));
-                var add = (Add)addObj;
+                var add = (Add)serializer.Deserialize(new StringReader(stdout));
 
                 if (add.ProcessModel.IdentityType == Enum.GetName(typeof(IdentityType), IdentityType.SpecificUser))
                 {
