@@ -55,13 +55,13 @@ namespace deploylib.Filesystem.Changes
             var normalizedDir = NormalizeDirectory( relativePath );
 
             // normalised dir will end with a "/" so the pattern appends no further separator
-            var pattern = normalizedDir + "**/FILE.CREATED";
+            var pattern = normalizedDir + "**/" + MarkerFileCreated;
             foreach (var file in _tracker.GlobFiles( pattern ).ToArray()) {
                 var normalizedPath = _tracker.ReadAllFileText( file );
                 FileDeleted( normalizedPath );
             }
 
-            foreach (var dir in _tracker.GlobFiles( normalizedDir + "**/DIRECTORY.CREATED" ).ToArray()) {
+            foreach (var dir in _tracker.GlobFiles( normalizedDir + "**/" + MarkerDirectoryCreated ).ToArray()) {
                 if ( _tracker.ContainsFile( dir ) ) {
                     DirectoryDeleted( _tracker.ReadAllFileText( dir ) );
                 }
@@ -104,11 +104,11 @@ namespace deploylib.Filesystem.Changes
 
         public List<Deletion> GetDeletions()
         {
-            return _tracker.GlobFiles( "**/**/DIRECTORY.DELETED" ).Select( f => new Deletion()
+            return _tracker.GlobFiles( "**/**/" + MarkerDirectoryDeleted ).Select( f => new Deletion()
             {
                 Path = _tracker.ReadAllFileText( f ).NormalizePath( PathNormalizeMode.AsDirectory,true ).NormalizeToBackslashes(),
                 IsDirectory = true
-            } ).Concat( _tracker.GlobFiles( "**/**/FILE.DELETED" ).Select( f => new Deletion()
+            } ).Concat( _tracker.GlobFiles( "**/**/" + MarkerFileDeleted ).Select( f => new Deletion()
             {
                 Path = _tracker.ReadAllFileText( f ).NormalizePath( PathNormalizeMode.AsFile, true ).NormalizeToBackslashes(),
                 IsDirectory = false
