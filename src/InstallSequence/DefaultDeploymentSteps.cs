@@ -21,7 +21,7 @@ namespace deploylib.InstallSequence
 			steps.Add(ProductPostDeployStep(productPostDeployScript, productName));
 			steps.Add(PostDeployStep(productName));
 			
-			if (AppendStep(HttpsStep(certificateType)))
+			if (ShouldAppend(HttpsStep(certificateType)))
 			{
 				steps.Add(HttpsStep(certificateType));
 			}
@@ -31,7 +31,7 @@ namespace deploylib.InstallSequence
 			return steps.ToArray();
 		}
 
-		static bool AppendStep(DeploymentStep step)
+		static bool ShouldAppend(DeploymentStep step)
 		{
 			return step != null;
 		}
